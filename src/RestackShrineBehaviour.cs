@@ -1,13 +1,11 @@
 using BepInEx;
 using UnityEngine;
 using RoR2;
-using RoR2.Networking;
 using UnityEngine.Networking;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using UnityEngine.Networking.NetworkSystem;
 
 namespace RestackShrineBehaviour
 {
