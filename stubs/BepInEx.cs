@@ -55,8 +55,7 @@ namespace BepInEx.Configuration
 
         public ConfigWrapper<T> Wrap<T>(string section, string key, string description, T defaultValue)
         {
-            int end = -1;
-            if (Find(section, key, ref end) < 0)
+            if (Find(section, key, out int end) < 0)
             {
                 if (end < 0)
                 {
@@ -72,15 +71,16 @@ namespace BepInEx.Configuration
             }
             return new ConfigWrapper<T>(() =>
             {
-                string line = lines[Find(section, key, ref end)];
+                string line = lines[Find(section, key, out _)];
                 return line.Substring(line.IndexOf('=') + 1).Trim();
             });
         }
 
-        // The index of the key's line in the section, or -1; end is set past the section's last line.
-        private int Find(string section, string key, ref int end)
+        // The index of the key's line in the section, or -1; end is past the section's last line, or -1 without the section.
+        private int Find(string section, string key, out int end)
         {
             string current = null;
+            end = -1;
             for (int i = 0; i < lines.Count; i++)
             {
                 string line = lines[i].Trim();
