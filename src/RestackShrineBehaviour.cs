@@ -161,12 +161,18 @@ namespace RestackShrineBehaviour
 
             int[] counts = new int[] { tier1Count, tier2Count, tier3Count, tier4Count, tier5Count };
             ItemTier[] tiers = new ItemTier[] { ItemTier.Tier1, ItemTier.Tier2, ItemTier.Tier3, ItemTier.Lunar, ItemTier.Boss };
+            ItemIndex[] otherItems = inventory.itemAcquisitionOrder.Where(index => !tiers.Contains(ItemCatalog.GetItemDef(index).tier)).ToArray();
+            int[] otherCounts = Array.ConvertAll(otherItems, inventory.GetItemCount);
 
             Inventory inventory2 = new Inventory();
             inventory.CopyItemsFrom(inventory2);
 
             inventory.itemAcquisitionOrder.Clear();
 
+            for (int i = 0; i < otherItems.Length; ++i)
+            {
+                inventory.GiveItem(otherItems[i], otherCounts[i]);
+            }
             GiveItems(inventory, tiers, counts);
         }
 

@@ -8,15 +8,15 @@ using UnityEngine;
 
 namespace RoR2
 {
-    public enum ItemIndex // three items of each tier, in the order of ItemTier
+    public enum ItemIndex // three items of each tier, in the order of ItemTier, then one without a tier
     {
         None = -1,
         Syringe, Bear, Hoof, Missile, Feather, Seed, Behemoth, Clover, Talisman,
-        LunarDagger, GoldOnHit, ShieldOnly, Knurl, BeetleGland, TitanGoldDuringTP,
+        LunarDagger, GoldOnHit, ShieldOnly, Knurl, BeetleGland, TitanGoldDuringTP, ExtraLifeConsumed,
         Count
     }
 
-    public enum ItemTier { Tier1, Tier2, Tier3, Lunar, Boss }
+    public enum ItemTier { Tier1, Tier2, Tier3, Lunar, Boss, NoTier }
 
     public class ItemDef
     {

@@ -57,7 +57,7 @@ public class PluginTests
     public void RestackKeepsTheCountOfEachTierAndAnnouncesIt()
     {
         Interactor player = Player(ItemIndex.Syringe, ItemIndex.Syringe, ItemIndex.Hoof, ItemIndex.Missile, ItemIndex.Seed,
-            ItemIndex.Clover, ItemIndex.Clover, ItemIndex.Talisman, ItemIndex.GoldOnHit, ItemIndex.LunarDagger, ItemIndex.Knurl, ItemIndex.Knurl);
+            ItemIndex.Clover, ItemIndex.Clover, ItemIndex.Talisman, ItemIndex.GoldOnHit, ItemIndex.LunarDagger, ItemIndex.Knurl, ItemIndex.Knurl, ItemIndex.ExtraLifeConsumed);
         Inventory inventory = player.GetComponent<CharacterBody>().master.inventory;
         int[] before = TierCounts(inventory);
         var output = new StringWriter();
