@@ -63,33 +63,28 @@ namespace RestackShrineBehaviour
                 if (waitingForRefresh)
                 {
                     FieldInfo refreshTimerField = typeof(ShrineRestackBehavior).GetField("refreshTimer", BindingFlags.NonPublic | BindingFlags.Instance);
-                    float refreshTimerFieldValue = float.Parse(refreshTimerField.GetValue(self).ToString());
+                    float refreshTimerFieldValue = (float)refreshTimerField.GetValue(self);
 
                     refreshTimerField.SetValue(self, refreshTimerFieldValue - Time.fixedDeltaTime);
 
-                    float refreshTimer = float.Parse(typeof(ShrineRestackBehavior).GetField
-                                ("refreshTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(self).ToString());
+                    float refreshTimer = (float)refreshTimerField.GetValue(self);
 
-                    int purchaseCount = int.Parse(typeof(ShrineRestackBehavior).GetField("purchaseCount", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(self).ToString());
+                    int purchaseCount = (int)typeof(ShrineRestackBehavior).GetField("purchaseCount", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(self);
 
                     if (refreshTimer <= 0f && purchaseCount < self.maxPurchaseCount)
                     {
-                        object purchaseInteracton = typeof(ShrineRestackBehavior).GetField
+                        PurchaseInteraction purchaseInteraction = (PurchaseInteraction)typeof(ShrineRestackBehavior).GetField
                             ("purchaseInteraction", BindingFlags.NonPublic | BindingFlags.Instance)
                             .GetValue(self);
 
-                        object cost = ((PurchaseInteraction)purchaseInteracton).cost;
-
-                        float costValue = float.Parse(cost.ToString());
-
-                        int newCost = (int) Math.Ceiling(costValue * self.costMultiplierPerPurchase);
+                        int newCost = (int) Math.Ceiling(purchaseInteraction.cost * self.costMultiplierPerPurchase);
 
                         MethodInfo setAvailable = typeof(PurchaseInteraction)
                             .GetMethod("SetAvailable");
 
-                        setAvailable.Invoke(purchaseInteracton, new object[] { true });
+                        setAvailable.Invoke(purchaseInteraction, new object[] { true });
 
-                        typeof(PurchaseInteraction).InvokeMember("Networkcost", BindingFlags.Public | BindingFlags.SetProperty | BindingFlags.Instance, Type.DefaultBinder, purchaseInteracton, new object[] { newCost });
+                        typeof(PurchaseInteraction).InvokeMember("Networkcost", BindingFlags.Public | BindingFlags.SetProperty | BindingFlags.Instance, Type.DefaultBinder, purchaseInteraction, new object[] { newCost });
 
                         typeof(ShrineRestackBehavior).GetField("waitingForRefresh", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(self, false);
                     }
