@@ -105,10 +105,10 @@ namespace RestackShrineBehaviour
                 waitingForRefreshField.SetValue(self, true);
 
                 CharacterBody component = interactor.GetComponent<CharacterBody>();
-                if ((bool)component && (bool)component.master)
+                if (component && component.master)
                 {
                     Inventory inventory = component.master.inventory;
-                    if ((bool)inventory)
+                    if (inventory)
                     {
                         RestackInventory(inventory);
                         Chat.SubjectFormatChatMessage subjectFormatChatMessage = new Chat.SubjectFormatChatMessage
@@ -129,17 +129,12 @@ namespace RestackShrineBehaviour
                     }, true);
 
                 FieldInfo purchaseCount = typeof(ShrineRestackBehavior).GetField("purchaseCount", BindingFlags.NonPublic | BindingFlags.Instance);
-                object purchaseCountFieldValue = purchaseCount.GetValue(self);
-                int purchaseCountValue = int.Parse(purchaseCountFieldValue.ToString());
+                int purchaseCountValue = (int)purchaseCount.GetValue(self);
                 purchaseCount.SetValue(self, purchaseCountValue + 1);
-
-                FieldInfo purchaseCount2 = typeof(ShrineRestackBehavior).GetField("purchaseCount", BindingFlags.NonPublic | BindingFlags.Instance);
-                object purchaseCountFieldValue2 = purchaseCount2.GetValue(self);
-                int purchaseCountValue2 = int.Parse(purchaseCountFieldValue2.ToString());
 
                 typeof(ShrineRestackBehavior).GetField("refreshTimer", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(self, refreshDuration);
 
-                if (purchaseCountValue2 >= self.maxPurchaseCount)
+                if ((int)purchaseCount.GetValue(self) >= self.maxPurchaseCount)
                 {
                     self.symbolTransform.gameObject.SetActive(false);
                 }
