@@ -154,8 +154,7 @@ namespace RestackShrineBehaviour
             ItemIndex[] otherItems = inventory.itemAcquisitionOrder.Where(index => !tiers.Contains(ItemCatalog.GetItemDef(index).tier)).ToArray();
             int[] otherCounts = Array.ConvertAll(otherItems, inventory.GetItemCount);
 
-            Inventory inventory2 = new Inventory();
-            inventory.CopyItemsFrom(inventory2);
+            inventory.CopyItemsFrom(new Inventory());
 
             inventory.itemAcquisitionOrder.Clear();
 
